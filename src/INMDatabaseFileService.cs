@@ -1,0 +1,13 @@
+using SQLite;
+using System.Linq.Expressions;
+
+namespace QuasaDex.Data.Sqlite
+{
+  /// <summary>
+  /// Platform hook for removing the database file; the path comes from the open connection.
+  /// </summary>
+  public interface INMDatabaseFileService
+  {
+    void Delete(string path);
+  }
+}
