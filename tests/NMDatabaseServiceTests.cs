@@ -133,24 +133,22 @@ namespace QuasaDex.Data.Sqlite.Tests
     }
 
     [Fact]
-    public void OwnActionsRunOneAtATime()
+    public void OwnReadActionWaitsForAWriteAction()
     {
-      var inside = 0;
-      var overlapped = false;
-      Action enter = () => {
-        overlapped |= Interlocked.Increment(ref inside) > 1;
-        Thread.Sleep(10);
-        Interlocked.Decrement(ref inside);
-      };
-      Parallel.For(0, 8, i => {
-        if (i % 2 == 0) {
-          _helper.RunWriteAction(connection => { enter(); connection.Insert(NewItem(i)); });
-        } else {
-          _helper.RunReadAction(connection => { enter(); return connection.Table<Item>().ToList(); });
-        }
-      });
-      Assert.False(overlapped);
-      Assert.Equal(4, _helper.RunReadAction(connection => connection.Table<Item>().Count()));
+      var entered = new ManualResetEventSlim();
+      var release = new ManualResetEventSlim();
+      var writer = new Thread(() => _helper.RunWriteAction(connection => {
+        entered.Set();
+        release.Wait();
+        connection.Insert(NewItem(1));
+      }));
+      writer.Start();
+      entered.Wait();
+      var reader = Task.Factory.StartNew(() => _helper.RunReadAction(connection => connection.Table<Item>().Count()), TaskCreationOptions.LongRunning);
+      Assert.False(reader.Wait(300));
+      release.Set();
+      writer.Join();
+      Assert.Equal(1, reader.Result);
     }
     #endregion
 
