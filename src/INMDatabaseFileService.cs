@@ -4,7 +4,7 @@ using System.Linq.Expressions;
 namespace QuasaDex.Data.Sqlite
 {
   /// <summary>
-  /// Platform hook for removing the database file; the path comes from the open connection.
+  /// Platform hook for removing the database file; the path comes from the closed connection.
   /// </summary>
   public interface INMDatabaseFileService
   {

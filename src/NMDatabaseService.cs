@@ -200,8 +200,10 @@ namespace QuasaDex.Data.Sqlite
     public void WipeDatabase()
     {
       _databaseHelperService.RunWriteAction((connection) => {
-        // Runs under the write lock so no other access can open the file during deletion; tables
-        // must be initialized again afterwards.
+        // Runs under the write lock so no other access can open the file during deletion, and closes
+        // this connection first so the file is not deleted while open; tables must be initialized
+        // again afterwards.
+        connection.Close();
         _databaseFileService.Delete(connection.DatabasePath);
       });
     }

@@ -153,6 +153,26 @@ namespace QuasaDex.Data.Sqlite.Tests
     #endregion
 
     #region Rules
+    private class OpenFileCheckingService : INMDatabaseFileService
+    {
+      public bool WasOpen;
+      public void Delete(string path)
+      {
+        // Linux lists this process's open files as links under /proc/self/fd.
+        WasOpen = new DirectoryInfo("/proc/self/fd").EnumerateFileSystemInfos().Any(fd => fd.LinkTarget == path);
+        File.Delete(path);
+      }
+    }
+
+    [Fact]
+    public void WipeDeletesTheFileOnlyOnceItsConnectionIsClosed()
+    {
+      var files = new OpenFileCheckingService();
+      new NMDatabaseService(_helper, files).WipeDatabase();
+      Assert.False(files.WasOpen);
+      Assert.False(File.Exists(_helper.DatabaseFilePath));
+    }
+
     [Fact]
     public void BatchWhoseHookFailsLeavesNoRow()
     {
