@@ -12,7 +12,7 @@ namespace QuasaDex.Data.Sqlite
   {
     void InitializeTable<TObject>() where TObject : NMDatabaseObject, new();
     TObject Get<TObject>(object primaryKey) where TObject : NMDatabaseObject, new();
-    System.Collections.Generic.List<TObject> GetAll<TObject>(Expression<Func<TObject, bool>> filter = null) where TObject : NMDatabaseObject, new();
+    List<TObject> GetAll<TObject>(Expression<Func<TObject, bool>> filter = null) where TObject : NMDatabaseObject, new();
     void InsertOrReplace<TObject>(TObject obj) where TObject : NMDatabaseObject, new();
     void InsertOrReplaceAll<TObject>(IEnumerable<TObject> objects) where TObject : NMDatabaseObject, new();
     void Delete<TObject>(object primaryKey) where TObject : NMDatabaseObject, new();

@@ -1,5 +1,6 @@
 using MvvmCross.Platform;
 using MvvmCross.Platform.Platform;
+using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Text;
@@ -21,9 +22,9 @@ namespace QuasaDex.Data.Sqlite
         if (attr != null) {
           // A new converter is created per property on each call, so converters must have a public
           // parameterless constructor and keep no state.
-          var converter = System.Activator.CreateInstance(attr.ConverterType) as INMHookConverter;
+          var converter = Activator.CreateInstance(attr.ConverterType) as INMHookConverter;
           if (converter == null) {
-            throw new System.Exception($"NMDatabaseObject: could not create converter instance: {attr.ConverterType}");
+            throw new Exception($"NMDatabaseObject: could not create converter instance: {attr.ConverterType}");
           } else {
             var result = converter.SerializeObject(property.GetValue(databaseObject, null));
             // Entries whose property lost its attribute stay in the dictionary and are written
@@ -59,9 +60,9 @@ namespace QuasaDex.Data.Sqlite
         if (property != null) {
           var attr = property.GetCustomAttribute<NMHookConverterAttribute>();
           if (attr != null) {
-            var converter = System.Activator.CreateInstance(attr.ConverterType) as INMHookConverter;
+            var converter = Activator.CreateInstance(attr.ConverterType) as INMHookConverter;
             if (converter == null) {
-              throw new System.Exception($"NMDatabaseObject: could not create converter instance: {attr.ConverterType}");
+              throw new Exception($"NMDatabaseObject: could not create converter instance: {attr.ConverterType}");
             } else {
               var result = converter.DeserializeObject(property.PropertyType, element.Value);
               property.SetValue(databaseObject, result);
@@ -69,10 +70,10 @@ namespace QuasaDex.Data.Sqlite
           } else {
             // A stored key must still name a property carrying the attribute; renaming or
             // unmarking a property makes older rows unreadable here.
-            throw new System.Exception($"NMDatabaseObject: could not find converter hook for property: {element.Key}");
+            throw new Exception($"NMDatabaseObject: could not find converter hook for property: {element.Key}");
           }
         } else {
-          throw new System.Exception($"NMDatabaseObject: internal error. property not found: {element.Key}");
+          throw new Exception($"NMDatabaseObject: internal error. property not found: {element.Key}");
         }
       }
     }

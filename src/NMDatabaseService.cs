@@ -22,7 +22,7 @@ namespace QuasaDex.Data.Sqlite
     /// column.
     /// </summary>
     [Ignore]
-    public System.Collections.Generic.IDictionary<string, byte[]> _NMDynamicObject { get; set; }
+    public IDictionary<string, byte[]> _NMDynamicObject { get; set; }
 
     [Column("_NMDynamic")]
     public byte[] _NMDynamicObjectData { get; set; }
@@ -64,14 +64,14 @@ namespace QuasaDex.Data.Sqlite
       });
     }
 
-    public System.Collections.Generic.List<TObject> GetAll<TObject>(Expression<Func<TObject, bool>> filter = null) where TObject : NMDatabaseObject, new()
+    public List<TObject> GetAll<TObject>(Expression<Func<TObject, bool>> filter = null) where TObject : NMDatabaseObject, new()
     {
       return _databaseHelperService.RunReadAction((connection) => {
         return GetAll(connection, filter);
       });
     }
 
-    private System.Collections.Generic.List<TObject> GetAll<TObject>(SQLiteConnection connection, Expression<Func<TObject, bool>> filter = null) where TObject : NMDatabaseObject, new()
+    private List<TObject> GetAll<TObject>(SQLiteConnection connection, Expression<Func<TObject, bool>> filter = null) where TObject : NMDatabaseObject, new()
     {
       // The filter is translated to SQL by SQLite-net, so it may use only expressions that library
       // can translate.
