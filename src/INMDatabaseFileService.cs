@@ -1,6 +1,3 @@
-using SQLite;
-using System.Linq.Expressions;
-
 namespace QuasaDex.Data.Sqlite
 {
   /// <summary>

@@ -1,7 +1,6 @@
 using SQLite;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Linq.Expressions;
 
 namespace QuasaDex.Data.Sqlite

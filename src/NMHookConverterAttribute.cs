@@ -1,4 +1,3 @@
-using MvvmCross.Platform;
 using System;
 
 namespace QuasaDex.Data.Sqlite
