@@ -26,7 +26,7 @@ namespace QuasaDex.Data.Sqlite
         if (factory != null) {
           return factory.GetPlattformDatabasePath(DatabaseFileName);
         } else {
-          throw new Exception($"Implementation of IMvxSqliteConnectionFactory does not inherit from MvxSqliteConnectionFactoryBase.");
+          throw new Exception("Implementation of IMvxSqliteConnectionFactory does not inherit from MvxSqliteConnectionFactoryBase.");
         }
       }
     }

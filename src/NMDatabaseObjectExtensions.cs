@@ -37,8 +37,7 @@ namespace QuasaDex.Data.Sqlite
       // The dictionary of byte arrays is serialized as a whole, so each value is JSON nested as
       // bytes inside outer JSON.
       var jsonresult = converterInstance.SerializeObject(databaseObject._NMDynamicObject);
-      var data = Encoding.UTF8.GetBytes(jsonresult);
-      databaseObject._NMDynamicObjectData = data;
+      databaseObject._NMDynamicObjectData = Encoding.UTF8.GetBytes(jsonresult);
     }
 
     /// <summary>

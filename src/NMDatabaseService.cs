@@ -122,8 +122,7 @@ namespace QuasaDex.Data.Sqlite
     {
       obj._ApplyHooks();
       // Passes the runtime type so a derived object maps to its own table, not to TObject's.
-      var rows = connection.Insert(obj, "OR REPLACE", obj.GetType());
-      return rows;
+      return connection.Insert(obj, "OR REPLACE", obj.GetType());
     }
 
     public void Delete<TObject>(object primaryKey) where TObject : NMDatabaseObject, new()

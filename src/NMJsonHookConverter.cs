@@ -21,15 +21,13 @@ namespace QuasaDex.Data.Sqlite
     public object DeserializeObject(Type type, byte[] inputData)
     {
       // Decodes the whole array as UTF-8; a null array throws here.
-      var result = converter.DeserializeObject(type, Encoding.UTF8.GetString(inputData, 0, inputData.Length));
-      return result;
+      return converter.DeserializeObject(type, Encoding.UTF8.GetString(inputData, 0, inputData.Length));
     }
 
     public byte[] SerializeObject(object toSerialise)
     {
       var jsonresult = converter.SerializeObject(toSerialise);
-      var result = Encoding.UTF8.GetBytes(jsonresult);
-      return result;
+      return Encoding.UTF8.GetBytes(jsonresult);
     }
   }
 }
